@@ -1,0 +1,36 @@
+namespace AuthService {
+    using System;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.3-preview3.21351.2")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="https://auth.example/Velmetor", ConfigurationName="AuthService.VelmetorWebService2Soap")]
+    public interface VelmetorWebService2Soap {
+        
+        // CODEGEN: Generating message contract since the operation has multiple return values.
+        [System.ServiceModel.OperationContractAttribute(Action="https://auth.example/Velmetor/Authenticate", ReplyAction="*")]
+        System.Threading.Tasks.Task<AuthenticateResponse> AuthenticateAsync(AuthenticateRequest request);
+        
+        // CODEGEN: Generating message contract since the operation has multiple return values.
+        [System.ServiceModel.OperationContractAttribute(Action="https://auth.example/Velmetor/AuthenticateStaging", ReplyAction="*")]
+        System.Threading.Tasks.Task<AuthenticateStagingResponse> AuthenticateStagingAsync(AuthenticateStagingRequest request);
+        
+        // CODEGEN: Generating message contract since the operation has multiple return values.
+        [System.ServiceModel.OperationContractAttribute(Action="https://auth.example/Velmetor/AuthenticateZALNOMEX", ReplyAction="*")]
+        System.Threading.Tasks.Task<AuthenticateZALNOMEXResponse> AuthenticateZALNOMEXAsync(AuthenticateZALNOMEXRequest request);
+        
+        // CODEGEN: Generating message contract since the operation has multiple return values.
+        [System.ServiceModel.OperationContractAttribute(Action="https://auth.example/Velmetor/GetSurveryURL", ReplyAction="*")]
+        System.Threading.Tasks.Task<GetSurveryURLResponse> GetSurveryURLAsync(GetSurveryURLRequest request);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="https://auth.example/Velmetor/CheckConnection", ReplyAction="*")]
+        System.Threading.Tasks.Task<long> CheckConnectionAsync();
+        
+        // CODEGEN: Generating message contract since the operation has multiple return values.
+        [System.ServiceModel.OperationContractAttribute(Action="https://auth.example/Velmetor/IsAllowed", ReplyAction="*")]
+        System.Threading.Tasks.Task<IsAllowedResponse> IsAllowedAsync(IsAllowedRequest request);
+        
+        // CODEGEN: Generating message contract since the operation has multiple return values.
+        [System.ServiceModel.OperationContractAttribute(Action="https://auth.example/Velmetor/IsAllowedZALNOMEX", ReplyAction="*")]
+        System.Threading.Tasks.Task<IsAllowedZALNOMEXResponse> IsAllowedZALNOMEXAsync(IsAllowedZALNOMEXRequest request);
+    }
+}
