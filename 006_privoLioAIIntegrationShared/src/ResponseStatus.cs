@@ -16,5 +16,6 @@ public enum ResponseStatus
     ModelError,
     Error,
     Unauthorized,
-    RemoteOffline
+    RemoteOffline,
+    Ok = Success
 }

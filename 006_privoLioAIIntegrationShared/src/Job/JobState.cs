@@ -53,5 +53,38 @@ public enum JobState
     /// <summary>
     /// An error occurred. Don't try upload/download again.
     /// </summary>
-    Errored
+    Errored,
+
+    Processing,
+    Converting,
+    UploadingJobConfig,
+    ExtractingInbox,
+    Analysed,
+    ResultWaiting,
+    UploadingResult,
+    UploadFailed,
+    CleanupInbox,
+    CleanupOutbox,
+
+    /// <summary>
+    /// Names the service and the status app use for the steps above; each keeps the value of
+    /// the step it stands for.
+    /// </summary>
+    Created = Preparing,
+    Registered = Preparing,
+    FileReceived = ReadyForUpload,
+    PreProcessed = ReadyForUpload,
+    Waiting = ReadyForUpload,
+    Queued = ReadyForUpload,
+    Sending = Uploading,
+    UploadingScans = Uploading,
+    Processed = ReadyForDownload,
+    DownloadNew = ReadyForDownload,
+    DownloadFailed = ReadyForDownload,
+    DownloadingResults = ReadyForDownload,
+    DownloadCompeted = Completed,
+    PostProcessed = Completed,
+    Purging = Deleted,
+    Error = Errored,
+    Fail = Errored
 }
