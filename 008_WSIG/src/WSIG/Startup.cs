@@ -26,7 +26,7 @@ namespace WSIG
             services.AddDbContext<TokenContext>(opt => opt.UseInMemoryDatabase("Token"),
                 ServiceLifetime.Scoped, ServiceLifetime.Scoped);
 
-            services.AddMvc().SetCompatibilityVersion(Microsoft.AspNetCore.Mvc.CompatibilityVersion.Version_2_2);
+            services.AddMvc(options => options.EnableEndpointRouting = false).SetCompatibilityVersion(Microsoft.AspNetCore.Mvc.CompatibilityVersion.Version_2_2);
         }
 
         public void Configure(IApplicationBuilder app, IHostingEnvironment env)

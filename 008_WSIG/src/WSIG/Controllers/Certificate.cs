@@ -58,8 +58,8 @@ namespace WSIG.Controllers
             {
               expiryDate = DateTime.UtcNow.AddDays(3650);
             }
-            X509Certificate2 result = request.Create(certificate, new DateTimeOffset(DateTime.UtcNow.AddDays(-1)), new DateTimeOffset(expiryDate), Encoding.UTF8.GetBytes("EHTest"));
-            result.FriendlyName = distinguishedName.Name; // ensure the certificate friendlyname is set as distinguishedname. Not really required, but simplifies search in the store
+            X509Certificate2 result = request.Create(certificate, new DateTimeOffset(DateTime.UtcNow.AddDays(-1)), new DateTimeOffset(expiryDate), Encoding.UTF8.GetBytes("EHTest")).CopyWithPrivateKey(RSA);
+            if (OperatingSystem.IsWindows()) result.FriendlyName = distinguishedName.Name; // ensure the certificate friendlyname is set as distinguishedname. Not really required, but simplifies search in the store
 
             // we have to export and import the certificate after creation, otherwise the private key of the certificate (and thus our certificate) will later on be ephemeral and stay in memory 
             // the SSL framework will complain later that the key for your cert was ephemeral and therefore not useful....

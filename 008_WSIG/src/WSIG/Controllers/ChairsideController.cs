@@ -102,7 +102,7 @@ namespace WSIG.Controllers
                 entry.ExtractToFile(tempEntryFileName, true);
 
                 XslCompiledTransform transform = new XslCompiledTransform();
-                transform.Load(".\\xsl\\ThreeShape_3oxz.xsl");
+                transform.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "xsl", "ThreeShape_3oxz.xsl"));
 
                 XsltArgumentList transformArguments = new XsltArgumentList();
                 transformArguments.AddParam("current-datetime", "", XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.Utc));

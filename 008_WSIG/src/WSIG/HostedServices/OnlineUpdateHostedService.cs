@@ -9,7 +9,6 @@ using System.Xml;
 using Microsoft.Extensions.Hosting;
 using Serilog;
 using WSIG.Models;
-using WSIG.OnlineUpdateService;
 
 namespace WSIG.HostedServices
 {
@@ -90,7 +89,7 @@ namespace WSIG.HostedServices
         private async Task<bool> _CheckConnection()
         {
             try {
-                var client = new OnlineUpdateService.OnlineUpdateWebServiceSoapClient(OnlineUpdateService.OnlineUpdateWebServiceSoapClient.EndpointConfiguration.OnlineUpdateWebServiceSoap);
+                var client = _CreateClient();
                 var result = await Task.Run(() => client.CheckConnectionAsync());
                 return (result == 1);
             } 
@@ -102,11 +101,19 @@ namespace WSIG.HostedServices
         }
 
         #region private Methods
+        private OnlineUpdateService.OnlineUpdateWebServiceSoapClient _CreateClient()
+        {
+            var endpoint = OnlineUpdateService.OnlineUpdateWebServiceSoapClient.EndpointConfiguration.OnlineUpdateWebServiceSoap;
+            return string.IsNullOrEmpty(_settings.serverAddress)
+                ? new OnlineUpdateService.OnlineUpdateWebServiceSoapClient(endpoint)
+                : new OnlineUpdateService.OnlineUpdateWebServiceSoapClient(endpoint, _settings.serverAddress);
+        }
+
         private async Task<XmlDocument> _GetXmlOfUpdateFile()
         {
             XmlDocument xmlDoc = null;
             try {
-                var client = new OnlineUpdateService.OnlineUpdateWebServiceSoapClient(OnlineUpdateService.OnlineUpdateWebServiceSoapClient.EndpointConfiguration.OnlineUpdateWebServiceSoap);
+                var client = _CreateClient();
                 var response = await client.GetOnlineUpdateInfoAsync(productID, string.Empty, 
                     System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString());
                 var body = response.Body;

@@ -64,6 +64,8 @@ namespace WSIG.Models
         public TimeSpan dueTime {get; set;}
         public TimeSpan period {get; set;}
         public bool enabled {get; set;}
+        // address of the update server; empty uses the client's default endpoint
+        public string serverAddress {get; set;}
 
         public OnlineUpdateConfiguration() {
             dueTime = TimeSpan.FromSeconds(5);
