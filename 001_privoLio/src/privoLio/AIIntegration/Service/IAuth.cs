@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Caching.Memory;
 using AuthService;
 using AuthServiceEdge;
-using Shared;
 
 namespace privoLio.AIIntegration.Service
 {

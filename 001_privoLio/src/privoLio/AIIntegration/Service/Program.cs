@@ -84,6 +84,7 @@ public class Program
             // written back to the config file.
             if (itemOptions is null || itemOptions.DataDirectory == string.Empty || string.Equals(itemOptions.DataDirectory, itemOptions.GetDefaultPath(), StringComparison.OrdinalIgnoreCase))
             {
+                itemOptions ??= new privoLio.ServicesShared.ItemOptions();
                 itemOptions.DataDirectory = WorkingPath;
                 Settings.OverrideSectionAndSave(itemOptions);
             }
@@ -167,9 +168,10 @@ public class Program
                 }, ServiceLifetime.Scoped, ServiceLifetime.Scoped);
             }
 
+            var endpointOptions = builder.Configuration.GetSection("Endpoint").Get<Options.EndpointOptions>() ?? new Options.EndpointOptions();
             builder.Services.AddHttpClient<ServiceClients.IVelmetorProductionClient, ServiceClients.VelmetorApiClient>(c =>
             {
-                c.BaseAddress = new Uri("https://api.velmetor.com/");
+                c.BaseAddress = new Uri(endpointOptions.ProductionApiAddress);
                 c.DefaultRequestVersion = System.Net.HttpVersion.Version11;
                 // No client timeout, so long uploads and downloads of imaging data are not cut off
                 // by the default 100s limit.
@@ -177,10 +179,11 @@ public class Program
             });
             builder.Services.AddHttpClient<ServiceClients.IVelmetorEdgeClient, ServiceClients.VelmetorEdgeClient>(c =>
             {
-                c.BaseAddress = new Uri("https://api.edge.velmetor.com/");
+                c.BaseAddress = new Uri(endpointOptions.EdgeApiAddress);
                 c.DefaultRequestVersion = System.Net.HttpVersion.Version11;
                 c.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
             });
+            builder.Services.AddMemoryCache();
             builder.Services.AddSingleton<IAuth, Auth>();
 
             builder.Services.AddTransient<Services.IOService>();

@@ -9,12 +9,10 @@ using privoLio.AIIntegration.Shared;
 using privoLio.AIIntegration.Shared.Job;
 using privoLio.ServicesShared;
 using FellowOakDicom;
-using FellowOakDicom.Imaging;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
-using Models;
 
 namespace privoLio.AIIntegration.Service.Controllers
 {

@@ -3,13 +3,11 @@ using System.Threading.Channels;
 using privoLio.AIIntegration.Service.Models.Velmetor.Cbct;
 using privoLio.AIIntegration.Service.Models.Velmetor.Oss;
 using privoLio.AIIntegration.Service.Models.Velmetor.ServiceMetadata;
-using privoLio.AIIntegration.Service.Models.Velmetor.Token;
 using privoLio.AIIntegration.Service.Options;
 using privoLio.AIIntegration.Service.ServiceClients;
 using privoLio.AIIntegration.Service.Services;
 using privoLio.AIIntegration.Shared.Job;
 using Microsoft.Extensions.Options;
-using Shared.Services;
 
 namespace privoLio.AIIntegration.Service.HostedServices
 {

@@ -10,5 +10,7 @@ public enum VelmetorResponseCode
     Unauthorized,
     Forbidden,
     NotFound,
-    Gone
+    Gone,
+    ItemNotFound = NotFound,
+    DatasetNotFound = Gone
 }
