@@ -1,6 +1,6 @@
 using privoLio.AIIntegration.Shared;
-using Hardcodet.Wpf.TaskbarNotification;
-using Hardcodet.Wpf.TaskbarNotification.Interop;
+using H.NotifyIcon;
+using H.NotifyIcon.Core;
 using Microsoft.Toolkit.Uwp.Notifications;
 using System.Reflection;
 using System.Windows;
@@ -50,6 +50,7 @@ namespace privoLio.AIIntegration.StatusApp
 
             // Get reference to tray icon
             tbIcon = (TaskbarIcon)FindResource("NotifyIcon");
+            tbIcon.ForceCreate();
             tbIcon.NoLeftClickDelay = true;
             tbIcon.ToolTipText = "privoLio AI Status";
             if (VerboseUI)
