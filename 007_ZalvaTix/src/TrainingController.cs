@@ -3,6 +3,7 @@ using ZalvaTix.Enums;
 using System;
 using System.Collections.Generic;
 using ZalvaTix.Classes.LessonStepEvents;
+using ZalvaTix.Classes.CustomEventArgs;
 using WpfScreenHelper;
 using ZalvaTix.Interfaces;
 using ZalvaTix.Views;
@@ -960,7 +961,7 @@ namespace ZalvaTix
                         // show highlight in its context
                         if (markerWindows.TryGetValue(contextWindow.Handle, out MarkerWindow contextMarkerWindow))
                         {
-                            if (!contextMarkerWindow.IsClosing)
+                            if (!contextMarkerWindow.IsClosed)
                             {
                                 contextMarkerWindow.ShadowVisible = currentLessonStep.HideShadow ? Visibility.Hidden : Visibility.Visible;
                                 contextMarkerWindow.CloseButtonLeft = currentLessonStep.CloseButtonLeft;

@@ -19,7 +19,11 @@ namespace ZalvaTix.Classes
         /// The action from the log can't continue. 
         /// It will cause application to close.
         /// </summary>
-        Critical
+        Critical,
+        /// <summary>
+        /// Level not known to the logger.
+        /// </summary>
+        Undefined
     }
 
     /// <summary>

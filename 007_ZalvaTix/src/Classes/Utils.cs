@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 namespace ZalvaTix.Classes
 {
-    using Collections;
-    using Win32;
     using System.Windows;
     using System.Xml.Serialization;
     class Utils

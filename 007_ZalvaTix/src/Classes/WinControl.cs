@@ -4,8 +4,6 @@ using System.Windows;
 
 namespace ZalvaTix.Classes
 {
-    using Collections;
-    using Models;
     using Structs;
     public class WinControl : TControl 
     {

@@ -30,7 +30,9 @@ namespace ZalvaTix.Enums
         /// <summary>Lesson completed type. End of lesson.</summary>
         lstCompleted,
         /// <summary>Lesson canceled type. End of lesson.</summary>
-        lstCanceled
+        lstCanceled,
+        /// <summary>Decision type. Back navigation returns to the last step of this type.</summary>
+        lstDecision
     }
 
     /// <summary>Defines event type that start lesson final-steps of a lesson.</summary>
