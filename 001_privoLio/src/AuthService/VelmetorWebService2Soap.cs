@@ -1,5 +1,6 @@
 namespace AuthService {
     using System;
+    using AuthServiceEdge;
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.3-preview3.21351.2")]

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.ServiceModel;
 using System.Threading.Tasks;
+using AuthServiceEdge;
 
 namespace AuthService;
 
