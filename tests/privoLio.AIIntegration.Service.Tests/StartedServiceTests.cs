@@ -14,8 +14,10 @@ public sealed class StartedServiceFixture : IAsyncLifetime
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("ai-service").FullName;
     private TestProcess? _licensing;
+    private TestProcess? _updateServer;
     private TestProcess? _service;
 
+    public string Folder => _folder;
     public int Port { get; private set; }
     public HttpClient Client { get; private set; } = null!;
 
@@ -25,11 +27,21 @@ public sealed class StartedServiceFixture : IAsyncLifetime
         _licensing = new TestProcess("stubs/LicensingServer", "LicensingServer", $"--urls https://127.0.0.1:{licensingPort} --cert stub-cert.pem", _folder);
         await _licensing.WaitForPortAsync(licensingPort);
 
+        int updatePort = TestProcess.FreePort();
+        Directory.CreateDirectory(Path.Combine(_folder, "offered", "PAPIService"));
+        File.WriteAllText(Path.Combine(_folder, "offered", "PAPIService", "ai-service-setup-9.0.exe"), "offered update");
+        _updateServer = new TestProcess("stubs/UpdateServer", "UpdateServer", $"--urls https://127.0.0.1:{updatePort} --updates offered --cert stub-cert.pem", _folder);
+        await _updateServer.WaitForPortAsync(updatePort);
+
         TestData.Reset(new JsonObject
         {
             ["AuthServiceAddress"] = $"https://localhost:{licensingPort}/Velmetor/VelmetorWebService2.asmx",
             ["AuthServiceEdgeAddress"] = $"https://localhost:{licensingPort}/Velmetor/VelmetorWebServiceEdge.asmx",
             ["ProductionApiAddress"] = $"http://127.0.0.1:{TestProcess.FreePort()}/"
+        }, new JsonObject
+        {
+            ["DueTime"] = "00:00:01",
+            ["ServerAddress"] = $"https://localhost:{updatePort}/OnlineUpdate/OnlineUpdateWebService.asmx"
         });
         TestData.InstallPreset();
 
@@ -52,6 +64,7 @@ public sealed class StartedServiceFixture : IAsyncLifetime
         Client?.Dispose();
         _service?.Dispose();
         _licensing?.Dispose();
+        _updateServer?.Dispose();
         Directory.Delete(_folder, true);
         return Task.CompletedTask;
     }
@@ -153,6 +166,17 @@ public class StartedServiceTests : IClassFixture<StartedServiceFixture>
             await Task.Delay(200);
         }
         throw new TimeoutException("The result zip was not rewritten: " + stls.ToJsonString());
+    }
+
+    [Fact]
+    public async Task OnlineUpdateDownloadsTheOfferedFile()
+    {
+        string downloaded = Path.Combine(_service.Folder, "updates", "ai-service-setup-9.0.exe");
+        for (int i = 0; i < 100 && !(File.Exists(downloaded) && new FileInfo(downloaded).Length > 0); i++)
+        {
+            await Task.Delay(200);
+        }
+        Assert.Equal("offered update", File.ReadAllText(downloaded));
     }
 
     [Fact]

@@ -19,8 +19,8 @@ public static class TestData
     public static string ConfigFile => Path.Combine(WorkingPath, "config.json");
     public const string PresetDatasetId = "preset-cbct";
 
-    /// <summary>Empties the data folder and writes a config.json with the given Endpoint settings.</summary>
-    public static void Reset(JsonObject endpoint)
+    /// <summary>Empties the data folder and writes a config.json with the given Endpoint and OnlineUpdate settings.</summary>
+    public static void Reset(JsonObject endpoint, JsonObject? onlineUpdate = null)
     {
         SqliteConnection.ClearAllPools();
         if (Directory.Exists(WorkingPath))
@@ -31,7 +31,7 @@ public static class TestData
         var config = new JsonObject
         {
             ["MDNS"] = new JsonObject { ["Enabled"] = false },
-            ["OnlineUpdate"] = new JsonObject { ["Enabled"] = false },
+            ["OnlineUpdate"] = onlineUpdate ?? new JsonObject { ["Enabled"] = false },
             ["Endpoint"] = endpoint
         };
         File.WriteAllText(ConfigFile, config.ToJsonString());
