@@ -242,7 +242,7 @@ public class RemoteDownTests
 
         // Two status cycles against a closed port: the upload is tried and the job stays waiting.
         await Task.Delay(TimeSpan.FromSeconds(21));
-        var job = await service.WaitForJobAsync(id, _ => true);
+        var job = await service.WaitForJobAsync(id, j => !ServiceHost.InState(j, JobState.Sending), 5);
         Assert.True(ServiceHost.InState(job, JobState.Waiting), job.ToJsonString());
         Assert.Null(job["errorCode"]);
 
