@@ -204,6 +204,34 @@ public class PipelineTests : IClassFixture<PipelineFixture>
     }
 
     [Fact]
+    public async Task UploadsThatAreNoDicomOrHaveTheWrongTypeAreRejectedAndNotKept()
+    {
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent("LIC-1"), "license" },
+            { new StringContent("cbct-fake"), "dataset-id" },
+            { new StringContent("Fake"), "name" },
+            { new ByteArrayContent(Encoding.ASCII.GetBytes("not a dicom file, but long enough to be read as one")), "file", "fake.dcm" }
+        };
+        var noDicom = await _pipeline.Service.Client.PostAsync("Items/cbct", form);
+        Assert.Equal(HttpStatusCode.BadRequest, noDicom.StatusCode);
+        Assert.Equal(5, (await noDicom.Content.ReadFromJsonAsync<JsonNode>())!["status"]!.GetValue<int>());
+
+        form = new MultipartFormDataContent
+        {
+            { new StringContent("LIC-1"), "license" },
+            { new StringContent("cbct-png"), "dataset-id" },
+            { new StringContent("Png"), "name" },
+            { new ByteArrayContent(TestData.Dicom()), "file", "scan.png" }
+        };
+        var wrongType = await _pipeline.Service.Client.PostAsync("Items/cbct", form);
+        Assert.Equal(HttpStatusCode.InternalServerError, wrongType.StatusCode);
+
+        var items = await _pipeline.Service.Client.GetFromJsonAsync<JsonNode>("Items/status");
+        Assert.DoesNotContain(items!["content"]!.AsArray(), j => j!["datasetId"]!.GetValue<string>() is "cbct-fake" or "cbct-png");
+    }
+
+    [Fact]
     public async Task TaskErroredByTheApiEndsInErrorWithItsCodeAndMessage()
     {
         var job = await _pipeline.Service.WaitForJobAsync(_pipeline.BrokenOssId, j => ServiceHost.InState(j, JobState.Error));
