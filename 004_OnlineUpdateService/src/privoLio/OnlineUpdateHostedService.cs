@@ -71,7 +71,7 @@ namespace privoLio.OnlineUpdate
             _logger.LogInformation("Starting check for updates (current version: {0})", version);
             try
             {
-                var client = CreateClient();
+                using var client = CreateClient();
                 if (await client.CheckConnectionAsync() != 1)
                 {
                     return;

@@ -34,9 +34,17 @@ namespace privoLio.AIIntegration.Service
 
             try
             {
-                string? value = forEdgeApi
-                    ? (await EdgeClient().AuthenticateAsync(license)).Body?.Enc_return
-                    : (await ProductionClient().AuthenticateAsync(license)).Body?.Enc_return;
+                string? value;
+                if (forEdgeApi)
+                {
+                    using var client = EdgeClient();
+                    value = (await client.AuthenticateAsync(license)).Body?.Enc_return;
+                }
+                else
+                {
+                    using var client = ProductionClient();
+                    value = (await client.AuthenticateAsync(license)).Body?.Enc_return;
+                }
 
                 // An empty answer is a refusal: the call succeeded, but there is no token.
                 if (string.IsNullOrEmpty(value))
@@ -65,7 +73,8 @@ namespace privoLio.AIIntegration.Service
 
             try
             {
-                string? value = (await ProductionClient().IsAllowedAsync(license)).Body?.Enc_return;
+                using var client = ProductionClient();
+                string? value = (await client.IsAllowedAsync(license)).Body?.Enc_return;
                 var isAllowed = new IsAllowed
                 {
                     Value = bool.TryParse(value, out bool allowed) && allowed,
