@@ -81,10 +81,16 @@ namespace ZalvaTix.Views
         }
 
         /// <summary>
-        /// Lays the window over its context again and frames every highlighted control.
+        /// Reads the context's rectangle and those of the highlighted window controls from the
+        /// system again, then lays the window over its context and frames every highlighted control.
         /// </summary>
         public void Redraw()
         {
+            MappingTree.GetProperties(context);
+            foreach (TControl control in controls)
+            {
+                MappingTree.GetProperties(control);
+            }
             SetPosition(ToUnits(context.Left), ToUnits(context.Top));
             SetSize((int)ToUnits(context.Width), (int)ToUnits(context.Height));
             ClearRects();
@@ -128,11 +134,13 @@ namespace ZalvaTix.Views
         }
 
         /// <summary>
-        /// Draws a frame for every rectangle.
+        /// Draws a frame for every rectangle and cuts the rectangles out of the shadow, so that
+        /// clicks on the highlighted controls pass through the window.
         /// </summary>
         public void Highlight()
         {
             highlightCanvas.Children.Clear();
+            Geometry shadowClip = new RectangleGeometry(new Rect(0, 0, Width, Height));
             foreach (Rect rect in rects.Values.Concat(extraRect.HasValue ? new[] { extraRect.Value } : Array.Empty<Rect>()))
             {
                 var frame = new Rectangle
@@ -145,7 +153,9 @@ namespace ZalvaTix.Views
                 System.Windows.Controls.Canvas.SetLeft(frame, rect.Left - Constants.HighlightBorderThikness - Constants.HighlightBorderMargin);
                 System.Windows.Controls.Canvas.SetTop(frame, rect.Top - Constants.HighlightBorderThikness - Constants.HighlightBorderMargin);
                 highlightCanvas.Children.Add(frame);
+                shadowClip = Geometry.Combine(shadowClip, new RectangleGeometry(rect), GeometryCombineMode.Exclude, null);
             }
+            shadow.Clip = shadowClip;
         }
 
         public void HighlightRect(int x, int y, int width, int height)
