@@ -89,7 +89,10 @@ namespace ZalvaTix.Views
             MappingTree.GetProperties(context);
             foreach (TControl control in controls)
             {
+                // Detached while reading, so the new rectangle does not start a nested Redraw.
+                control.PositionOrSizeChanged -= Control_PositionOrSizeChanged;
                 MappingTree.GetProperties(control);
+                control.PositionOrSizeChanged += Control_PositionOrSizeChanged;
             }
             SetPosition(ToUnits(context.Left), ToUnits(context.Top));
             SetSize((int)ToUnits(context.Width), (int)ToUnits(context.Height));
