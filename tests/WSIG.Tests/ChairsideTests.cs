@@ -36,6 +36,9 @@ public class ChairsideTests : IClassFixture<WsigFixture>
 
         var refused = await _wsig.Client.PostAsync("open", Form("wrong", null));
         Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
+
+        var partnerAsToken = await _wsig.Client.PostAsync("open", Form(Partner, null));
+        Assert.Equal(HttpStatusCode.Forbidden, partnerAsToken.StatusCode);
     }
 
     [Fact]
@@ -89,6 +92,10 @@ public class ChairsideTests : IClassFixture<WsigFixture>
         var response = await _wsig.Client.PostAsync("submit", Form(null, Partner, "forbidden.stl", [1, 2, 3]));
 
         Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        Assert.False(File.Exists(Path.Combine(_wsig.ExportPath, "forbidden.stl")));
+
+        var swapped = await _wsig.Client.PostAsync("submit", Form(Partner, Token, "forbidden.stl", [1, 2, 3]));
+        Assert.Equal(HttpStatusCode.Forbidden, swapped.StatusCode);
         Assert.False(File.Exists(Path.Combine(_wsig.ExportPath, "forbidden.stl")));
     }
 

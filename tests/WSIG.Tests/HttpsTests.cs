@@ -6,8 +6,10 @@ namespace WSIG.Tests;
 
 public class HttpsTests
 {
-    [Fact]
-    public async Task HttpsIsServedWhenEnabledForTheCurrentVersion()
+    [Theory]
+    [InlineData("1.3.5.1")]
+    [InlineData("1.3.10.0")]
+    public async Task HttpsIsServedWhenEnabledForTheCurrentOrALaterVersion(string lastVersion)
     {
         string folder = Directory.CreateTempSubdirectory("wsig-https").FullName;
         int port = TestProcess.FreePort();
@@ -18,7 +20,7 @@ public class HttpsTests
                 ["port"] = new JsonObject { ["modus"] = "hybrid", ["chosenPort"] = port, ["httpsEnabled"] = true },
                 ["export"] = new JsonObject { ["path"] = Path.Combine(folder, "export") },
                 ["onlineUpdate"] = new JsonObject { ["enabled"] = false },
-                ["systemInfo"] = new JsonObject { ["LastWSIGVersion"] = "1.3.5.1" }
+                ["systemInfo"] = new JsonObject { ["LastWSIGVersion"] = lastVersion }
             }
         };
         File.WriteAllText(Path.Combine(folder, "wsig.config.json"), config.ToJsonString());

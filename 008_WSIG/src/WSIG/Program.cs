@@ -93,7 +93,7 @@ namespace WSIG
             Log.Logger.Information("Notified changes in network settings. Restart the service...");
             try
             {
-                Process process = new Process();
+                using Process process = new Process();
                 ProcessStartInfo startInfo = new ProcessStartInfo()
                 {
                     FileName = "cmd.exe",
@@ -105,7 +105,7 @@ namespace WSIG
                 process.StartInfo = startInfo;
                 process.Start();
 
-                ServiceController ctlList = new ServiceController(ServiceName);
+                using ServiceController ctlList = new ServiceController(ServiceName);
                 ctlList.Stop();
             }
             catch(Exception ex)

@@ -64,7 +64,7 @@ namespace WSIG.Controllers
     public ActionResult<string> Open([FromForm(Name = "x-token")]string sXtoken)
     {
       Token token = _TokenContext.TokenItems.Find(sXtoken);
-      if (token == null)
+      if (token == null || token.TokenType != "Authentication")
       {
         Serilog.Log.Logger.Warning("Open: FORBIDDEN");
         return StatusCode(Convert.ToInt32(HttpStatusCode.Forbidden), "FORBIDDEN"); 
@@ -148,7 +148,7 @@ namespace WSIG.Controllers
 
       token = _TokenContext.TokenItems.Find(sXtoken);
       partner = _TokenContext.TokenItems.Find(sPartnerId);
-      if (token == null || partner == null)
+      if (token == null || partner == null || token.TokenType != "Authentication" || partner.TokenType != "Authorization")
       {
         Serilog.Log.Logger.Warning("Submit: FORBIDDEN");
         return StatusCode(Convert.ToInt32(HttpStatusCode.Forbidden), "FORBIDDEN");
@@ -187,17 +187,29 @@ namespace WSIG.Controllers
         Result.filename = file.FileName;
       }
 
-      _transform3Shape(tempPath, fileName, filePathTemp); // attempt to transform a 3Shape 3oxz container if detected. Will otherwise do nothing.
-
-      string sFileExportPath = System.IO.Path.Combine(_settings.export.path, fileName);
-      System.IO.Directory.CreateDirectory(_settings.export.path);
-      System.IO.File.Delete(sFileExportPath); // if another file already exists, delete it
-      System.IO.File.Copy(filePathTemp, sFileExportPath);
-
-      if (System.IO.File.Exists(sFileExportPath))
+      if (Result == null)
       {
-        Serilog.Log.Logger.Information("File {0} moved from from temporary path {1} to export path {2}", fileName, filePathTemp, sFileExportPath);
-        System.IO.Directory.Delete(tempPath, true); // remove working directory from temporary folder after successful file move to export directory
+        Serilog.Log.Logger.Warning("Submit: NO FILE");
+        return StatusCode(Convert.ToInt32(HttpStatusCode.BadRequest), "NO FILE");
+      }
+
+      try
+      {
+        _transform3Shape(tempPath, fileName, filePathTemp); // attempt to transform a 3Shape 3oxz container if detected. Will otherwise do nothing.
+
+        string sFileExportPath = System.IO.Path.Combine(_settings.export.path, fileName);
+        System.IO.Directory.CreateDirectory(_settings.export.path);
+        System.IO.File.Delete(sFileExportPath); // if another file already exists, delete it
+        System.IO.File.Copy(filePathTemp, sFileExportPath);
+
+        if (System.IO.File.Exists(sFileExportPath))
+        {
+          Serilog.Log.Logger.Information("File {0} moved from from temporary path {1} to export path {2}", fileName, filePathTemp, sFileExportPath);
+        }
+      }
+      finally
+      {
+        System.IO.Directory.Delete(tempPath, true); // remove working directory from temporary folder, also when the transformation or the export failed
       }
 
       Serilog.Log.Logger.Information("Submit: {0}{1}", Environment.NewLine, JsonConvert.SerializeObject(Result));

@@ -89,7 +89,7 @@ namespace WSIG.HostedServices
         private async Task<bool> _CheckConnection()
         {
             try {
-                var client = _CreateClient();
+                using var client = _CreateClient();
                 var result = await Task.Run(() => client.CheckConnectionAsync());
                 return (result == 1);
             } 
@@ -113,7 +113,7 @@ namespace WSIG.HostedServices
         {
             XmlDocument xmlDoc = null;
             try {
-                var client = _CreateClient();
+                using var client = _CreateClient();
                 var response = await client.GetOnlineUpdateInfoAsync(productID, string.Empty, 
                     System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString());
                 var body = response.Body;
@@ -168,6 +168,10 @@ namespace WSIG.HostedServices
                     }
                 });
                 client.DownloadFileCompleted += ((object sender, AsyncCompletedEventArgs e) => {
+                    if(e.Error != null || e.Cancelled) {
+                        Log.Logger.Error("Download of updatefile from {0} failed: {1}", url, e.Cancelled ? "cancelled" : e.Error.ToString());
+                        return;
+                    }
                     Log.Logger.Information("Updatefile from {0} downloaded successfully to: {1}", url, destFilename);
                     StartSetup(destFilename, commandLineParameter);
                 });

@@ -96,17 +96,18 @@ namespace WSIG.Models
             try
             {
                 config.GetSection("Settings").Bind(this);
-                if(String.IsNullOrEmpty(export.path)) {
-                    export.path = export.GetDefaultPath();
-                }
-                if(string.Compare("1.3.5.1", systemInfo.LastWSIGVersion) > 0) { // new version
-                    port.httpsEnabled = false; // set to false to avoid breakings in former versions
-                }
-                systemInfo.LastWSIGVersion = Assembly.GetEntryAssembly().GetName().Version.ToString();
             }
-            catch (System.InvalidOperationException)
+            catch (System.InvalidOperationException ex)
             {
+                Log.Logger.Error("Settings could not be read completely: {0}", ex.Message);
             }
+            if(String.IsNullOrEmpty(export.path)) {
+                export.path = export.GetDefaultPath();
+            }
+            if(!Version.TryParse(systemInfo.LastWSIGVersion, out Version lastVersion) || lastVersion < new Version("1.3.5.1")) { // new version
+                port.httpsEnabled = false; // set to false to avoid breakings in former versions
+            }
+            systemInfo.LastWSIGVersion = Assembly.GetEntryAssembly().GetName().Version.ToString();
         }
         #endregion
         #region Methods
@@ -133,8 +134,9 @@ namespace WSIG.Models
                     throw new Exception();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Logger.Error("Settings could not be saved to {0}: {1}", configFileName, ex.Message);
                 File.Delete(tempFilePathname);
             }
         }
