@@ -107,10 +107,11 @@ namespace privoLio.NetworkServiceDiscovery
 			{
 				try
 				{
-					sd.Unadvertise(serviceProfile);
-					// Cleared before Dispose so a failing Dispose still lets Advertise build a
-					// fresh profile.
+					var profile = serviceProfile;
+					// Cleared before Unadvertise and Dispose so a failing call still lets Advertise
+					// build a fresh profile.
 					serviceProfile = null;
+					sd.Unadvertise(profile);
 					sd.Dispose();
 					sd = null;
 				}

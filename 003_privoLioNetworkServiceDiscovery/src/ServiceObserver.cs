@@ -19,6 +19,7 @@ namespace privoLio.NetworkServiceDiscovery
 		private ServiceDiscovery sd;
 		private IPAddress _address;
 		private ushort _port;
+		private DomainName _target;
 		private bool running;
 
 		private readonly MulticastService mdns = new MulticastService();
@@ -73,24 +74,18 @@ namespace privoLio.NetworkServiceDiscovery
 				bool instanceMatch = _instanceName == null || (r.Name.Labels.Count > 0 && string.Equals(r.Name.Labels[0], _instanceName, StringComparison.OrdinalIgnoreCase));
 				if (r.Name.ToString().Contains(_serviceName) && instanceMatch)
 				{
-					// The port is kept until an A record arrives, because SRV and address answers
-					// can come in separate messages.
+					// The port and host are kept until an A record arrives, because SRV and address
+					// answers can come in separate messages.
 					_port = r.Port;
+					_target = r.Target;
 					mdns.SendQuery(r.Target, DnsClass.IN, DnsType.A);
 				}
 			}
 			foreach (AddressRecord r in e.Message.Answers.OfType<AddressRecord>())
 			{
-				string[] parts = r.Name.Labels.ToArray();
-				if (parts.Length < 2)
-				{
-					continue;
-				}
-				// Drops the host label and the last label, and maps '-' to '_' so a host name such
-				// as "a.my-svc.local" becomes "my_svc" for comparison with the service name.
-				string service = string.Join(".", parts, 1, parts.Length - 2).Replace('-', '_');
-				bool instanceMatch = _instanceName == null || _instanceName.Contains(parts[0]);
-				if (_serviceName.Contains(service) && instanceMatch)
+				// Only the host named by the matching SRV answer is taken, so the address belongs to
+				// the instance found and not to another device answering for its own name.
+				if (r.Name.Equals(_target))
 				{
 					_address = r.Address;
 					// Reports only IPv4 and only after an SRV answer has set a nonzero port.
