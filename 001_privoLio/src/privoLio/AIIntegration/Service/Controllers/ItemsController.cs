@@ -148,6 +148,7 @@ namespace privoLio.AIIntegration.Service.Controllers
                 if (!_io.TryGetTempOutboxFolder(newCbctJob, out string tempPath))
                 {
                     _logger.LogError("Could not get output folder.");
+                    await RemoveItem(newCbctJob);
                     return ApiResponse.Error();
                 }
                 string tempFileName = Path.Combine(tempPath, "cbct");
@@ -179,6 +180,7 @@ namespace privoLio.AIIntegration.Service.Controllers
                         return ApiResponse.Error();
                     }
 
+                    fs.Close(); // the original is released before it is deleted and the folder zipped
                     _io.DeleteFile(sourceFile);
 
                     success = await _io.ZipFolderAsync(tempPath, tempPath + ".zip", _IORetries);
@@ -271,6 +273,7 @@ namespace privoLio.AIIntegration.Service.Controllers
                 if (!_io.TryGetTempOutboxFolder(newOssJob, out var newPath))
                 {
                     _logger.LogError("Could not get output folder.");
+                    await RemoveItem(newOssJob);
                     return ApiResponse.Error();
                 }
 
@@ -357,7 +360,7 @@ namespace privoLio.AIIntegration.Service.Controllers
 
             try
             {
-                var fileStream = System.IO.File.Open(filePath, FileMode.Open);
+                var fileStream = System.IO.File.OpenRead(filePath);
                 return File(fileStream, "application/zip", $"{itemId}.zip");
             }
             catch (Exception ex)

@@ -467,6 +467,7 @@ namespace privoLio.AIIntegration.Service.HostedServices
                         catch (Exception ex)
                         {
                             _logger.LogError($"{nameof(DownloadService)}: Error while downloading STL structure ({cbctStruct.Path}): {ex.Message}");
+                            throw; // a result without this structure is incomplete, so the download is tried again
                         }
                     }
                 }
@@ -530,6 +531,7 @@ namespace privoLio.AIIntegration.Service.HostedServices
                     catch (Exception ex)
                     {
                         _logger.LogError($"{nameof(DownloadService)}: Error while downloading STL structure ({ossStruct.Value}): {ex.Message}");
+                        throw; // a result without this structure is incomplete, so the download is tried again
                     }
                 }
             }

@@ -202,15 +202,19 @@ public class EditResultFileService : BackgroundService
             // Old archive is moved aside first, so the final move into its name does not hit an
             // existing file.
             File.Move(oldFile, cacheFile);
-            File.Delete(cacheFile);
-            // If this move fails, the old archive is already deleted and the inbox holds no file
-            // for the item.
+            // If this move fails, the old archive is moved back, so the inbox keeps the item's
+            // file.
             File.Move(newFile, oldFile);
+            File.Delete(cacheFile);
             return true;
         }
         catch (Exception ex)
         {
             _logger.LogError(ex, $"{nameof(EditResultFileService)}: Could not replace old result file");
+            if (File.Exists(cacheFile) && !File.Exists(oldFile))
+            {
+                File.Move(cacheFile, oldFile);
+            }
             return false;
         }
     }

@@ -330,6 +330,8 @@ public class IOService : IDisposable
             {
                 // The attempt number starts at 0.
                 _logger.LogError($"Zipping folder failed (attempt: {i}, folder: {folderPath}). Error: {e.Message}");
+                // A partial archive would make every further attempt fail.
+                DeleteFile(zipFileName);
                 await Task.Delay(1000);
             }
         }
@@ -359,6 +361,8 @@ public class IOService : IDisposable
             catch (Exception e)
             {
                 _logger.LogError(e, $"Could not extract Zip file (attempt: {i}).");
+                // The destination did not exist before, so what the attempt wrote is removed again.
+                DeleteFolder(destinationFolder);
                 await Task.Delay(1000);
             }
         }
