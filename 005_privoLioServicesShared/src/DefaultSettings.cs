@@ -202,7 +202,7 @@ namespace privoLio.ServicesShared
                 result = DeserializeJsonSettings(fileName);
                 return true;
             }
-            catch (Exception)
+            catch (JsonException)
             {
                 return false;
             }
@@ -210,7 +210,7 @@ namespace privoLio.ServicesShared
 
         private bool LoadSettings()
         {
-            if (TryDeserializeJsonFile(_settingsFile, out var settings))
+            if (TryDeserializeJsonFile(_settingsFile, out var settings) && settings != null)
             {
                 _settings = settings!;
                 return true;
