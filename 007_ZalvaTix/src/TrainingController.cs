@@ -259,8 +259,8 @@ namespace ZalvaTix
                 if (ModelAvailable())
                 {
                     Log(string.Format(CultureInfo.InvariantCulture, "TC.StartLesson() xml loaded. LessonID: {0}", lessonID), LogMsgType.TrainingController);
-                    // Looks up the lesson only in the first category.
-                    var lesson = model.TrainingCategories[0].Lessons.FirstOrDefault(item => item.ID == lessonID);
+                    // Looks up the lesson in every category.
+                    var lesson = model.TrainingCategories.SelectMany(category => category.Lessons).FirstOrDefault(item => item.ID == lessonID);
                     StartLesson(lesson);
                 }
             }
@@ -399,7 +399,7 @@ namespace ZalvaTix
             {
                 rootWindow = GetRootWindow(winControl.Parent);
             }
-            if (!WinApi.IsTopLevelWindow(rootWindow.Handle))
+            if (rootWindow != null && !WinApi.IsTopLevelWindow(rootWindow.Handle))
             {
                 IntPtr rootHwnd = WinApi.GetAncestor(winControl.Handle, GetAncestorFlag.GetRoot);
                 if (GetWinControlCallback != null)
@@ -574,12 +574,12 @@ namespace ZalvaTix
 
         private void AnimateLeft_Completed(object sender, EventArgs e)
         {
-            infoWindow.BeginAnimation(Window.LeftProperty, null);
+            infoWindow?.BeginAnimation(Window.LeftProperty, null);
         }
 
         private void AnimateTop_Completed(object sender, EventArgs e)
         {
-            infoWindow.BeginAnimation(Window.TopProperty, null);
+            infoWindow?.BeginAnimation(Window.TopProperty, null);
         }
 
         /// <summary>
@@ -852,10 +852,11 @@ namespace ZalvaTix
                 }
                 else
                 {
-                    // Without a Cancel event the lesson is cancelled outright. Close also runs
-                    // after a Cancel event has moved the step on, so that step's state is torn
-                    // down as well.
+                    // Without a Cancel event the lesson is cancelled outright; CompleteLesson closes
+                    // it. Close also runs after a Cancel event has moved the step on, so that
+                    // step's state is torn down as well.
                     CompleteLesson(wasCanceled: true);
+                    return;
                 }
             }
             Close();
@@ -1243,8 +1244,8 @@ namespace ZalvaTix
         }
 
         /// <summary>
-        /// Sets IsClosing, and it is never reset here; WindowClosed checks it to skip per-window
-        /// cleanup while all marker windows are being closed together.
+        /// Sets IsClosing until all marker windows are closed together; WindowClosed checks it to
+        /// skip per-window cleanup meanwhile.
         /// </summary>
         public void Close()
         {
@@ -1263,7 +1264,9 @@ namespace ZalvaTix
             currentLessonStep = null;
             currentContextHandle = IntPtr.Zero;
             ObservedWinControls.Clear();
+            previousLessonSteps.Clear();
             LessonClosed?.Invoke(this, EventArgs.Empty);
+            IsClosing = false;
         }
 
         public void ClearHighlights(IntPtr contextHwnd)

@@ -126,7 +126,7 @@ namespace ZalvaTix.Classes
 					// text.
 					try // Try again, so the ChildNodes[0] is still valid
 					{
-						xmlDoc.LoadXml($"<x>Error in LoadXml():\n{xmlEx.Message}</x>");
+						xmlDoc.LoadXml($"<x>Error in LoadXml():\n{System.Security.SecurityElement.Escape(xmlEx.Message)}</x>");
 					}
 					catch (XmlException xmlEx2)
 					{

@@ -69,7 +69,15 @@ namespace ZalvaTix.Classes
         /// </summary>
         private void UpdateSteps()
         {
+            foreach (LessonStep ls in Steps)
+            {
+                ls.StateChanged -= LessonStep_StateChanged;
+            }
             Steps.Clear();
+            if (Lesson == null)
+            {
+                return;
+            }
             foreach (LessonStep ls in Lesson.Steps)
             {
                 ls.SetDefault(true);

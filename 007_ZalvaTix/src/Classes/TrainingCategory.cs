@@ -98,6 +98,7 @@ namespace ZalvaTix.Classes
                 {
                     if (obj is Lesson oldLesson)
                     {
+                        AvailableLessonsCount--;
                         oldLesson.CompletionChanged -= Lesson_CompletionChanged;
                         oldLesson.Owner = null;
                     }
@@ -110,8 +111,6 @@ namespace ZalvaTix.Classes
                 {
                     if (obj is Lesson newLesson)
                     {
-                        // This only increments and never decreases on removal, so the count tracks
-                        // the lessons added over time, not the current count.
                         AvailableLessonsCount++;
                         newLesson.CompletionChanged += Lesson_CompletionChanged;
                         newLesson.Owner = this;
@@ -137,9 +136,8 @@ namespace ZalvaTix.Classes
             // An empty list counts as all completed, because 0 equals 0.
             AllCompleted = completedCount == allCount;
 
-            // With no lessons this is 0/0, which gives NaN rather than an exception. Example: 3 of
-            // 4 completed gives 75.
-            PercentCompleted = (double)completedCount / allCount * 100;
+            // With no lessons this is 0. Example: 3 of 4 completed gives 75.
+            PercentCompleted = allCount > 0 ? (double)completedCount / allCount * 100 : 0;
 
             LessonsCompletedText = string.Format(CultureInfo.InvariantCulture, "{0} of {1} lessons completed", completedCount, allCount);
         }

@@ -24,8 +24,12 @@ namespace ZalvaTix.Classes
 		{
 			lock (thisLock)
 			{
-				// If key2 is a duplicate, the second Add throws after dict1 was already updated,
-				// which leaves the two dictionaries out of step.
+				// A duplicate key2 throws before dict1 is updated, so the two dictionaries stay in
+				// step.
+				if (dict2.ContainsKey(key2))
+				{
+					throw new ArgumentException("An item with the same key has already been added.", nameof(key2));
+				}
 				dict1.Add(key1, key2);
 				dict2.Add(key2, value);
 			}
@@ -33,8 +37,10 @@ namespace ZalvaTix.Classes
 
 		public bool ContainsAnyKey(TKey1 key1, TKey2 key2)
 		{
-			// Reads without taking the lock.
-			return dict1.ContainsKey(key1) || dict2.ContainsKey(key2);
+			lock (thisLock)
+			{
+				return dict1.ContainsKey(key1) || dict2.ContainsKey(key2);
+			}
 		}
 
 		public bool TryGetValueByKey1(TKey1 key1, out TValue value)
@@ -91,8 +97,11 @@ namespace ZalvaTix.Classes
 		{
 			lock (thisLock)
 			{
-				// Linear scan over dict1. First throws InvalidOperationException when no entry
-				// maps to key2.
+				// Linear scan over dict1; false when no entry maps to key2.
+				if (!dict1.Any(k => k.Value.Equals(key2)))
+				{
+					return false;
+				}
 				var key1 = dict1.First(k => k.Value.Equals(key2)).Key;
 				return dict1.Remove(key1) && dict2.Remove(key2);
 			}
@@ -100,9 +109,11 @@ namespace ZalvaTix.Classes
 
 		public void Clear()
 		{
-			// Not locked, unlike Add and Remove.
-			dict1.Clear();
-			dict2.Clear();
+			lock (thisLock)
+			{
+				dict1.Clear();
+				dict2.Clear();
+			}
 		}
 	}
 }
