@@ -39,7 +39,7 @@ namespace privoLio.ServicesShared
 
             do
             {
-                CrateFileIfNotExists();
+                CreateFileIfNotExists();
                 loadedSuccessfully = LoadSettings();
 
                 if (!loadedSuccessfully)
@@ -234,7 +234,7 @@ namespace privoLio.ServicesShared
             }
         }
 
-        private void CrateFileIfNotExists()
+        private void CreateFileIfNotExists()
         {
             if (!File.Exists(_settingsFile))
             {

@@ -24,7 +24,7 @@ namespace privoLio.ServicesShared
         /// <summary>
         /// Gets or sets the size limit in bytes. Default is 2147483647 bytes.
         /// </summary>
-        public long SizeLimitInByte { get; set; } = 2147483647;
+        public long SizeLimitInByte { get; set; } = int.MaxValue;
 
         /// <summary>
         /// Gets or sets the number of days to keep the result. Default is 30 days.
