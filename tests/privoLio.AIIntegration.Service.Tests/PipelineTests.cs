@@ -150,7 +150,7 @@ public class PipelineTests : IClassFixture<PipelineFixture>
     [Fact]
     public async Task CbctDatasetIsAnonymisedAnalysedAndFetchedEncrypted()
     {
-        var job = await _pipeline.Service.WaitForJobAsync(_pipeline.CbctId, j => ServiceHost.InState(j, JobState.DownloadCompeted));
+        var job = await _pipeline.Service.WaitForJobAsync(_pipeline.CbctId, j => ServiceHost.InState(j, JobState.DownloadCompleted));
         Assert.Null(job["errorCode"]);
 
         // What the stand-in received: the zipped DICOM without the patient's identity.
@@ -185,7 +185,7 @@ public class PipelineTests : IClassFixture<PipelineFixture>
     [Fact]
     public async Task OssDatasetIsAnalysedAndFetchedEncrypted()
     {
-        var job = await _pipeline.Service.WaitForJobAsync(_pipeline.OssId, j => ServiceHost.InState(j, JobState.DownloadCompeted));
+        var job = await _pipeline.Service.WaitForJobAsync(_pipeline.OssId, j => ServiceHost.InState(j, JobState.DownloadCompleted));
 
         var files = Entries(await _pipeline.Service.Client.GetByteArrayAsync($"Items/fetch/{_pipeline.OssId}"));
         var data = JsonNode.Parse(files["OssData.json"])!;

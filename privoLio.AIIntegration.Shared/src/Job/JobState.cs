@@ -82,7 +82,7 @@ public enum JobState
     DownloadNew = ReadyForDownload,
     DownloadFailed = ReadyForDownload,
     DownloadingResults = ReadyForDownload,
-    DownloadCompeted = Completed,
+    DownloadCompleted = Completed,
     PostProcessed = Completed,
     Purging = Deleted,
     Error = Errored,

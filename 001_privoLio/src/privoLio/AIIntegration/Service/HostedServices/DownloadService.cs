@@ -121,7 +121,7 @@ namespace privoLio.AIIntegration.Service.HostedServices
             {
                 if (success)
                 {
-                    jobItem.State = JobState.DownloadCompeted;
+                    jobItem.State = JobState.DownloadCompleted;
                     _logger.LogInformation($"Job (Id={jobItem.Id}) download completed.");
                 }
                 else
