@@ -45,7 +45,7 @@ public sealed class StartedServiceFixture : IAsyncLifetime
         });
         TestData.InstallPreset();
 
-        _service = new TestProcess("001_privoLio", "privoLio.AIIntegration.Service", "--console", _folder,
+        _service = new TestProcess("privoLio.AIIntegration.Service", "privoLio.AIIntegration.Service", "--console", _folder,
             new Dictionary<string, string> { ["SSL_CERT_FILE"] = Path.Combine(_folder, "stub-cert.pem") });
         for (int i = 0; i < 100 && Port == 0; i++)
         {
