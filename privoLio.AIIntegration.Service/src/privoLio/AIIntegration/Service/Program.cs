@@ -224,8 +224,8 @@ public class Program
             if (windows)
             {
                 builder.Services.AddWindowsService();
-                var str = Process.GetCurrentProcess().MainModule.FileName;
-                var path = Path.GetDirectoryName(str);
+                var exePath = Process.GetCurrentProcess().MainModule.FileName;
+                var path = Path.GetDirectoryName(exePath);
                 Directory.SetCurrentDirectory(path);
                 builder.Host.UseContentRoot(path);
             }
@@ -251,8 +251,7 @@ public class Program
                     itemContext.Database.CloseConnection();
                     if (File.Exists(_dbLocation))
                     {
-                        string locationOfOldDb = _dbLocation;
-                        File.Move(locationOfOldDb, $"{_dbLocation}.{DateTime.Now:yyyyMMdd_HHmmss}.old");
+                        File.Move(_dbLocation, $"{_dbLocation}.{DateTime.Now:yyyyMMdd_HHmmss}.old");
                     }
 
                     if (app.Environment.IsDevelopment())

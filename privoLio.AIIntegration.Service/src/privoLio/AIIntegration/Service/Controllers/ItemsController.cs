@@ -75,7 +75,7 @@ namespace privoLio.AIIntegration.Service.Controllers
         [HttpGet("{itemId}")]
         public async Task<ActionResult<JobBase>> GetItem(int itemId)
         {
-            var item = await GetContextItem(itemId); ;
+            var item = await GetContextItem(itemId);
 
             if (item != null)
             {
@@ -332,7 +332,7 @@ namespace privoLio.AIIntegration.Service.Controllers
 
             if (existingItem != null)
             {
-                await _editService.AddJobAsync(new ResetCbctReionsJob {Item = existingItem });
+                await _editService.AddJobAsync(new ResetCbctRegionsJob {Item = existingItem });
                 return ApiResponse.Success();
             }
             return ApiResponse.NotFound();

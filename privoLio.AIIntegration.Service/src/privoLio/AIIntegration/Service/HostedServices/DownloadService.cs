@@ -22,8 +22,8 @@ namespace privoLio.AIIntegration.Service.HostedServices
     public class DownloadService : TransferServiceBase
     {
         /// <summary>
-        /// Attempt counts per job Id, kept in memory only. Shown code never removes entries, so a
-        /// job keeps its count for the lifetime of the service instance.
+        /// Attempt counts per job Id, kept in memory only. Entries are never removed, so a job keeps
+        /// its count for the lifetime of the service instance.
         /// </summary>
         private readonly Dictionary<int, int> _downloadTryCount = new();
 
@@ -624,19 +624,19 @@ namespace privoLio.AIIntegration.Service.HostedServices
         private string GetUnusedFileName(string fullFileName)
         {
             string fileName = Path.GetFileName(fullFileName);
-            string fileName2 = fileName;
+            string unusedFileName = fileName;
             if (File.Exists(fullFileName))
             {
                 string folderPath = Path.GetDirectoryName(fullFileName)!;
                 int i = 0;
                 do
                 {
-                    fileName2 = $"{fileName}_{i}";
-                    fullFileName = Path.Combine(folderPath, fileName2);
+                    unusedFileName = $"{fileName}_{i}";
+                    fullFileName = Path.Combine(folderPath, unusedFileName);
                     i++;
                 } while (File.Exists(fullFileName));
             }
-            return fileName2;
+            return unusedFileName;
         }
 
         private async Task HandleException(JobBase jobItem, Exception e)
@@ -701,8 +701,7 @@ namespace privoLio.AIIntegration.Service.HostedServices
         {
             // Every STL and gingiva file is written only in encrypted form. Readers of the zip
             // must decrypt with the same key and mode.
-            MemoryStream encrypted = AES.Encrypt(ms, "ENCRYPTION_KEY_PLACEHOLDER", CipherMode.CBC);
-            return encrypted;
+            return AES.Encrypt(ms, "ENCRYPTION_KEY_PLACEHOLDER", CipherMode.CBC);
         }
     }
 }

@@ -35,7 +35,7 @@ public class EditCbctRegionsJob : EditResultFileJob
     public EditCbctRegions? Data { get; set; }
 }
 
-public class ResetCbctReionsJob : EditResultFileJob
+public class ResetCbctRegionsJob : EditResultFileJob
 {
     // No specific parameter needed, just the original EditResultFileJob properties
 }
@@ -119,7 +119,7 @@ public class EditResultFileService : BackgroundService
         {
             success = await ModifyCbctData(editJob.Item, cbctData => ApplyEdits(cbctData, editCbctRegionsJob));
         }
-        else if (editJob is ResetCbctReionsJob resetCbctRegionsJob)
+        else if (editJob is ResetCbctRegionsJob resetCbctRegionsJob)
         {
             success = await ModifyCbctData(resetCbctRegionsJob.Item, cbctData => ApplyReset(cbctData));
         }

@@ -85,14 +85,14 @@ public class InitializationService : IHostedService
                 case JobState.ExtractingInbox:
                     // The file was removed from the inbox
                     // No need to restart the job since the file could be corrupt.
-                    await DeleteJob(job!);
+                    await DeleteJob(job);
                     // Job record is removed only if its files could be deleted; otherwise it stays
                     // for the next startup.
                     break;
 
                 case JobState.Processing:
                     // No need to restart the job
-                    await DeleteJob(job!);
+                    await DeleteJob(job);
                     break;
 
                 case JobState.Analysed:
@@ -100,7 +100,7 @@ public class InitializationService : IHostedService
                     // dropped.
                     if (!_io.UploadPackageExists(job))
                     {
-                        await DeleteJob(job!);
+                        await DeleteJob(job);
                     }
                     break;
 
@@ -118,7 +118,7 @@ public class InitializationService : IHostedService
                     }
                     else
                     {
-                        await DeleteJob(job!);
+                        await DeleteJob(job);
                     }
                     break;
 
@@ -143,7 +143,7 @@ public class InitializationService : IHostedService
                     _io.DeleteFromOutbox(job);
                     // Without a result package the job goes back to UploadingResult so the result
                     // can be produced again.
-                    if (!_io.ResultPackageExist(job))
+                    if (!_io.ResultPackageExists(job))
                     {
                         await _jobService.UpdateJobAsync(job, () => {
                             job.State = JobState.UploadingResult;

@@ -23,7 +23,7 @@ public class StatusCheckService : BackgroundService
     private readonly ServiceClients.IVelmetorEdgeClient _velmetorEdge;
     private readonly IOService _io;
     private readonly UploadService _uploadService;
-    private readonly DownloadService _downladService;
+    private readonly DownloadService _downloadService;
     private ItemOptions _itemOptions;
 
     public StatusCheckService(
@@ -50,13 +50,13 @@ public class StatusCheckService : BackgroundService
         _velmetorEdge = velmetorEdge;
         _io = io;
         _uploadService = uploadService;
-        _downladService = downloadService;
+        _downloadService = downloadService;
     }
 
     /// <summary>
     /// Swaps the whole options object, so a cycle reading it always sees one consistent snapshot.
     /// </summary>
-    private void ItemOptionsChanged(ItemOptions newOptions, string? arg2)
+    private void ItemOptionsChanged(ItemOptions newOptions, string? name)
     {
         _itemOptions = newOptions;
     }
@@ -86,8 +86,8 @@ public class StatusCheckService : BackgroundService
             // The delay starts before the work, so a cycle that takes 3 s is followed by about 7 s
             // of waiting rather than 10; a cycle longer than 10 s starts the next one at once.
             var interval = Task.Delay(_checkInterval, cancellationToken);
-            var job = await _jobService.GetAllJobsAsync();
-            foreach (var jobItem in job)
+            var jobs = await _jobService.GetAllJobsAsync();
+            foreach (var jobItem in jobs)
             {
                 // Check job age (once per hour)
                 if (count % _oneHourDivisor == 10)
@@ -109,7 +109,7 @@ public class StatusCheckService : BackgroundService
                         break;
                     // If processed add item to download queue
                     case JobState.Processed:
-                        await _downladService.AddJob(jobItem);
+                        await _downloadService.AddJob(jobItem);
                         break;
                     case JobState.Registered: // ignore
                     case JobState.Converting: // ignore

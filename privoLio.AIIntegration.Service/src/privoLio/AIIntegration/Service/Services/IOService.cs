@@ -186,7 +186,7 @@ public class IOService : IDisposable
         return false;
     }
 
-    public bool ResultPackageExist(JobBase job)
+    public bool ResultPackageExists(JobBase job)
     {
         if (job == null) throw new ArgumentNullException(nameof(job));
 
@@ -269,45 +269,38 @@ public class IOService : IDisposable
 
     public string GetTempOutboxPath(JobBase job)
     {
-        string folder = Path.Combine(OutboxPath, job.Id.ToString());
-        return folder;
+        return Path.Combine(OutboxPath, job.Id.ToString());
     }
     public string GetTempInboxFolder(JobBase job)
     {
-        string folder = Path.Combine(InboxPath, job.Id.ToString());
-        return folder;
+        return Path.Combine(InboxPath, job.Id.ToString());
     }
 
     public string GetUpdateFolderName(JobBase item)
     {
         // For job 42 this is the sibling folder Inbox/42_updating.
-        string folder = GetTempInboxFolder(item) + "_updating";
-        return folder;
+        return GetTempInboxFolder(item) + "_updating";
     }
 
     public string GetInboxFileName(JobBase job)
     {
-        string fileName = GetTempInboxFolder(job) + ".zip";
-        return fileName;
+        return GetTempInboxFolder(job) + ".zip";
     }
 
     public string GetInboxFileName(int jobId)
     {
         // This returns a bare file name such as 42.zip, not a path inside the Inbox.
-        string fileName = jobId + ".zip";
-        return fileName;
+        return jobId + ".zip";
     }
 
     public string GetOutboxFileName(JobBase job)
     {
-        string fileName = GetTempOutboxPath(job) + ".zip";
-        return fileName;
+        return GetTempOutboxPath(job) + ".zip";
     }
 
     public string GetOutboxFileName(OssJob ossJob)
     {
-        string fileName = Path.Combine(GetTempOutboxPath(ossJob), Convert.ToString(ossJob.Id) + ".stl");
-        return fileName;
+        return Path.Combine(GetTempOutboxPath(ossJob), Convert.ToString(ossJob.Id) + ".stl");
     }
 
     public async Task<bool> ZipFolderAsync(string folderPath, string zipFileName, int retries = 3)
@@ -412,7 +405,7 @@ public class IOService : IDisposable
         CreateInOutbox();
     }
 
-    private void ItemOptionsChanged(ItemOptions options, string dontKnowWhatFor)
+    private void ItemOptionsChanged(ItemOptions options, string name)
     {
         SetWorkingDir(options.DataDirectory);
     }

@@ -60,8 +60,7 @@ public class SingletonJobHelperService : ISingletonJobHelperService
     {
         using var scope = _scopeFactory.CreateScope();
         var context = scope.ServiceProvider.GetRequiredService<Models.ItemContext>();
-        var jobItems = await context.Items.ToListAsync();
-        return jobItems;
+        return await context.Items.ToListAsync();
     }
 
     public async Task DeleteJobAsync(JobBase job)
