@@ -66,15 +66,15 @@ namespace privoLio.AIIntegration.StatusApp
 
         public DateTime Created { get; set; }
 
-        string dateString;
+        string createdString;
         public string CreatedString
         {
-            get => dateString;
+            get => createdString;
             set
             {
-                if (dateString != value)
+                if (createdString != value)
                 {
-                    dateString = value;
+                    createdString = value;
                     NotifyPropertyChanged();
                 }
             }

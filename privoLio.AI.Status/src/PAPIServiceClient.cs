@@ -114,8 +114,7 @@ namespace privoLio.AIIntegration.StatusApp
                     using var responseStream = await response.Content.ReadAsStreamAsync();
                     ApiResultData<Shared.Job.JobBase> result = await JsonSerializer.DeserializeAsync<ApiResultData<Shared.Job.JobBase>>(responseStream, jsonOptions);
 
-                    Shared.Job.JobBase content = result.Content;
-                    return content;
+                    return result.Content;
                 }
             }
             catch (Exception e)
@@ -161,9 +160,7 @@ namespace privoLio.AIIntegration.StatusApp
                     response.EnsureSuccessStatusCode();
 
                     using var responseStream = await response.Content.ReadAsStreamAsync();
-                    VersionInfo content = await JsonSerializer.DeserializeAsync<VersionInfo>(responseStream, jsonOptions);
-
-                    return content;
+                    return await JsonSerializer.DeserializeAsync<VersionInfo>(responseStream, jsonOptions);
                 }
             }
             catch (Exception e)

@@ -105,14 +105,14 @@ namespace privoLio.AIIntegration.StatusApp
                     foreach (Job job in Jobs)
                     {
                         // The service's Id is matched against the local ItemId.
-                        var sJob = jobList.FirstOrDefault(j => j.Id == job.ItemId);
-                        if (sJob != null)
+                        var serviceJob = jobList.FirstOrDefault(j => j.Id == job.ItemId);
+                        if (serviceJob != null)
                         {
-                            job.Created = sJob.Created;
-                            job.CreatedString = sJob.Created.ToString("g");
-                            job.StatusString = sJob.State.ToString();
-                            job.ErrorCode = sJob.ErrorCode;
-                            job.ErrorMessage = sJob.ErrorMessage;
+                            job.Created = serviceJob.Created;
+                            job.CreatedString = serviceJob.Created.ToString("g");
+                            job.StatusString = serviceJob.State.ToString();
+                            job.ErrorCode = serviceJob.ErrorCode;
+                            job.ErrorMessage = serviceJob.ErrorMessage;
                             // Progress and remaining time are reset to empty on every tick.
                             job.CompletionPercentage = 0;
                             job.RemainingTimeString = "";
@@ -131,10 +131,10 @@ namespace privoLio.AIIntegration.StatusApp
                     // Add / update status of jobs reported by the service
                     foreach (var job in jobList)
                     {
-                        var j = Jobs.FirstOrDefault(j => j.ItemId == job.Id);
-                        if (j == null)
+                        var uiJob = Jobs.FirstOrDefault(j => j.ItemId == job.Id);
+                        if (uiJob == null)
                         {
-                            j = new Job
+                            uiJob = new Job
                             {
                                 ItemId = job.Id,
                                 Name = job.Name,
@@ -147,11 +147,11 @@ namespace privoLio.AIIntegration.StatusApp
                                 RemainingTimeString = "",
                                 VerboseUI = App.VerboseUI
                             };
-                            Jobs.Add(j);
+                            Jobs.Add(uiJob);
                         }
                         // This runs for new and existing jobs alike, so a change is noticed on
                         // whichever tick first sees it.
-                        SetJobStatus(j, job.State);
+                        SetJobStatus(uiJob, job.State);
                     }
 
                     // This runs after the adds and removals, so the order covers every job from
@@ -163,7 +163,7 @@ namespace privoLio.AIIntegration.StatusApp
 
         private void SetJobStatus(Job job, Shared.Job.JobState state)
         {
-            var jobState = job.UIState;
+            var previousUIState = job.UIState;
             // Any state not listed leaves UIState unchanged, so it raises no toast.
             switch (state)
             {
@@ -198,7 +198,7 @@ namespace privoLio.AIIntegration.StatusApp
                     break;
             }
 
-            if (job.UIState != jobState)
+            if (job.UIState != previousUIState)
             {
                 // Notify changes as toast
                 bool notify = false;
@@ -213,11 +213,11 @@ namespace privoLio.AIIntegration.StatusApp
                     case UIJobState.Errored:
                         // A job moving from Unknown straight to Completed or Errored gets no
                         // toast.
-                        if (jobState != UIJobState.Unknown)
+                        if (previousUIState != UIJobState.Unknown)
                         {
                             // For these transitions Remove is always given Processing, whatever
                             // the previous state was.
-                            jobState = UIJobState.Processing;
+                            previousUIState = UIJobState.Processing;
                             notify = true;
                         }
                         break;
@@ -228,7 +228,7 @@ namespace privoLio.AIIntegration.StatusApp
 
                 if (notify)
                 {
-                    ToastNotify.Remove(job.ItemId.ToString(), jobState);
+                    ToastNotify.Remove(job.ItemId.ToString(), previousUIState);
                     ToastNotify.SendJobState(job);
                 }
             }
