@@ -26,7 +26,7 @@ namespace ZalvaTix
         private List<LessonStep> previousLessonSteps = new List<LessonStep>();
         private LessonStep currentLessonStep;
         private IntPtr currentContextHandle;
-        private RectangleSpaceAllocator rsa = new RectangleSpaceAllocator(default(Rect));
+        private RectangleSpaceAllocator spaceAllocator = new RectangleSpaceAllocator(default(Rect));
 
         #endregion member variable
         #region properties
@@ -247,8 +247,8 @@ namespace ZalvaTix
 
         public void ShowTrainingOverview()
         {
-            WindowLessons ov = new WindowLessons(model.TrainingCategories);
-            ov.Show();
+            WindowLessons overviewWindow = new WindowLessons(model.TrainingCategories);
+            overviewWindow.Show();
         }
 
         public void StartLesson(Guid lessonID)
@@ -328,10 +328,10 @@ namespace ZalvaTix
             {
                 currentContextHandle = contextWindow.Handle;
                 //add control to MarkerWindow
-                if (control != null && markerWindows.TryGetValue(contextWindow.Handle, out MarkerWindow cntxtWin))
+                if (control != null && markerWindows.TryGetValue(contextWindow.Handle, out MarkerWindow markerWindow))
                 {
                     control.IsHighlighted = true;
-                    cntxtWin.AddControl(control);
+                    markerWindow.AddControl(control);
                     ObserveControl(control);
                     // The control is added first and then the window is redrawn and the move is
                     // reported, so the new highlight is laid out right away.
@@ -488,7 +488,7 @@ namespace ZalvaTix
                 Rect newInfoWindowPosition = currentInfoWindowRect;
                 double rectDist = 5;
 
-                rsa.ResetWorkingArea(workingArea);
+                spaceAllocator.ResetWorkingArea(workingArea);
                 Rect highlightedControlsRect = Rect.Empty;
                 if (markerWindow.HighlightedControls.Count > 0)
                 {
@@ -512,17 +512,17 @@ namespace ZalvaTix
                         double maxRight = Math.Max(highlightedControlsRect.Right, highlightRect.Right);
                         double maxBottom = Math.Max(highlightedControlsRect.Bottom, highlightRect.Bottom);
                         highlightedControlsRect = new Rect(minLeft, minTop, maxRight - minLeft, maxBottom - minTop);
-                        rsa.AddBlockedArea(highlightRect);
+                        spaceAllocator.AddBlockedArea(highlightRect);
                     }
                 }
 
-                if (rsa.IsIntersectingWithBlockedAreas(newInfoWindowPosition))
+                if (spaceAllocator.IsIntersectingWithBlockedAreas(newInfoWindowPosition))
                 {
-                    if (!rsa.IsIntersectingWithBlockedAreas(targetPosition))
+                    if (!spaceAllocator.IsIntersectingWithBlockedAreas(targetPosition))
                     {
                         newInfoWindowPosition = targetPosition;
                     }
-                    else if (rsa.TryGetFreeAreaFor(currentInfoWindowRect, out newInfoWindowPosition)) //Free area lookup independent of current location
+                    else if (spaceAllocator.TryGetFreeAreaFor(currentInfoWindowRect, out newInfoWindowPosition)) //Free area lookup independent of current location
                     {
                         if (highlightedControlsRect != Rect.Empty)
                         {
@@ -549,7 +549,7 @@ namespace ZalvaTix
                     }
                     else //No free Area
                     {
-                        newInfoWindowPosition = rsa.GetLargestFreeArea();
+                        newInfoWindowPosition = spaceAllocator.GetLargestFreeArea();
                         newInfoWindowPosition = new Rect(newInfoWindowPosition.Left, newInfoWindowPosition.Bottom - infoWindow.ActualHeight, newInfoWindowPosition.Width, infoWindow.ActualHeight);
                     }
                 }
@@ -747,8 +747,8 @@ namespace ZalvaTix
             {
                 if (lesson.Steps.Count > 0)
                 {
-                    UserProgress up = new UserProgress();
-                    up.BeginLesson(lesson.ID);
+                    UserProgress userProgress = new UserProgress();
+                    userProgress.BeginLesson(lesson.ID);
                     Logging.LogLessonStarted(lesson.ID.ToString());
                     if (TryGetFirstAvailableEntry(lesson, out LessonEntryPoint entry))
                     {
@@ -1217,8 +1217,8 @@ namespace ZalvaTix
                     {
                         nextWin.Message = currentLessonStep.Description;
                     }
-                    UserProgress up = new UserProgress();
-                    up.CompleteLesson(currentLessonStep.Owner.ID, true);
+                    UserProgress userProgress = new UserProgress();
+                    userProgress.CompleteLesson(currentLessonStep.Owner.ID, true);
                     Logging.LogLessonCompleted(currentLessonStep.Owner.ID.ToString());
                 }
             }
@@ -1250,9 +1250,9 @@ namespace ZalvaTix
         public void Close()
         {
             IsClosing = true;
-            foreach (MarkerWindow cntxtWin in markerWindows.Values)
+            foreach (MarkerWindow markerWindow in markerWindows.Values)
             {
-                cntxtWin.Close();
+                markerWindow.Close();
             }
             markerWindows.Clear();
             if (infoWindow != null)

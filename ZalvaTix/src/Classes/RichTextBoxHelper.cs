@@ -269,7 +269,7 @@ namespace ZalvaTix.Classes
 
 							Hyperlink link = new Hyperlink(span);
 							link.Foreground = linkBrush;
-							if (TryGetUriFromHref(node, out Uri navigateUri) || TryGetUriFormContent(node, out navigateUri))
+							if (TryGetUriFromHref(node, out Uri navigateUri) || TryGetUriFromContent(node, out navigateUri))
 								link.NavigateUri = navigateUri;
 							AddInlineToFCElement(fcElement, link);
 							break;
@@ -294,10 +294,10 @@ namespace ZalvaTix.Classes
 							span = new Span();
 							InternalProcess(span, node);
 
-							Hyperlink hyperlink2 = new Hyperlink(span);
-							hyperlink2.Foreground = linkBrush;
-							hyperlink2.NavigateUri = helpPage;
-							AddInlineToFCElement(fcElement, hyperlink2);
+							Hyperlink helpLink = new Hyperlink(span);
+							helpLink.Foreground = linkBrush;
+							helpLink.NavigateUri = helpPage;
+							AddInlineToFCElement(fcElement, helpLink);
 							break;
 						#endregion
 
@@ -407,10 +407,10 @@ namespace ZalvaTix.Classes
 							// paragraph; elsewhere it is discarded without a log entry.
 							if (fcElement is FlowDocument flowDocument)
 							{
-								Paragraph p2 = new Paragraph();
-								p2.Margin = new Thickness(0);
-								p2.Inlines.Add(span);
-								flowDocument.Blocks.Add(p2);
+								Paragraph spanParagraph = new Paragraph();
+								spanParagraph.Margin = new Thickness(0);
+								spanParagraph.Inlines.Add(span);
+								flowDocument.Blocks.Add(spanParagraph);
 							}
 							break;
 						#endregion
@@ -526,7 +526,7 @@ namespace ZalvaTix.Classes
 			return result;
 		}
 
-		static bool TryGetUriFormContent(XmlNode node, out Uri navigateUri)
+		static bool TryGetUriFromContent(XmlNode node, out Uri navigateUri)
 		{
 			return Uri.TryCreate(node.InnerText, UriKind.Absolute, out navigateUri);
 		}

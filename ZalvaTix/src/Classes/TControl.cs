@@ -620,8 +620,7 @@ namespace ZalvaTix.Classes
             
             // Rect throws on a negative width or height, so a relative right or bottom larger than
             // the size makes this call throw.
-            Rect rect = new Rect(relLeft,relTop,relWidth,relHeight);
-            return rect;
+            return new Rect(relLeft,relTop,relWidth,relHeight);
         }
 
 		/// <summary>

@@ -27,9 +27,9 @@ namespace ZalvaTix.Views {
             InitializeComponent();
 
             // jam enum vals into combobox
-            foreach (LessonStepEventType x in Enum.GetValues(typeof(LessonStepEventType)).Cast<LessonStepEventType>())
+            foreach (LessonStepEventType eventType in Enum.GetValues(typeof(LessonStepEventType)))
             {
-                EventItems.Add(new StepEventItem { Description = x.ToString(), Type = x });
+                EventItems.Add(new StepEventItem { Description = eventType.ToString(), Type = eventType });
             }
 
             // Set after EventItems is filled so the ComboBox binding resolves against this window.
@@ -44,17 +44,16 @@ namespace ZalvaTix.Views {
    
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ComboBox cb = sender as ComboBox;
+            ComboBox comboBox = sender as ComboBox;
 
-            if (cb != null)
+            if (comboBox != null)
             {
-                object si = cb.SelectedValue;
+                object selectedValue = comboBox.SelectedValue;
                 // The type check skips a null SelectedValue, which happens when the selection is
                 // cleared, so SelectedType keeps its last value.
-                if (si is LessonStepEventType)
+                if (selectedValue is LessonStepEventType)
                 {
-                    LessonStepEventType cbv = (LessonStepEventType)si;
-                    SelectedType = cbv;
+                    SelectedType = (LessonStepEventType)selectedValue;
                 }
 
             }
