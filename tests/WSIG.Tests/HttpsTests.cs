@@ -26,7 +26,7 @@ public class HttpsTests
         File.WriteAllText(Path.Combine(folder, "wsig.config.json"), config.ToJsonString());
         try
         {
-            using var wsig = new TestProcess("008_WSIG", "WSIG", "--console", folder);
+            using var wsig = new TestProcess("WSIG", "WSIG", "--console", folder);
             await wsig.WaitForPortAsync(port);
             using var handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = (_, cert, _, _) => cert!.Subject.Contains("privoLio WSIG service") };
             using var client = new HttpClient(handler);

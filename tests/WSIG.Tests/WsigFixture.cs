@@ -41,7 +41,7 @@ public sealed class WsigFixture : IAsyncLifetime
             }
         };
         File.WriteAllText(Path.Combine(Folder, "wsig.config.json"), config.ToJsonString());
-        _wsig = new TestProcess("008_WSIG", "WSIG", "--console", Folder, new Dictionary<string, string> { ["SSL_CERT_FILE"] = certificate });
+        _wsig = new TestProcess("WSIG", "WSIG", "--console", Folder, new Dictionary<string, string> { ["SSL_CERT_FILE"] = certificate });
         await _wsig.WaitForPortAsync(Port);
         Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{Port}/wsig/chairside/") };
     }
