@@ -42,10 +42,10 @@ namespace WSIG
                 {
                     if (_usedPort == 0)
                     {
-                        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-                        l.Start();
-                        _usedPort = ((IPEndPoint)l.LocalEndpoint).Port;
-                        l.Stop();
+                        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                        listener.Start();
+                        _usedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+                        listener.Stop();
                     }
                     Log.Logger.Information("Dynamic mode found port: {0}", _usedPort);
                 }
@@ -105,8 +105,8 @@ namespace WSIG
                 process.StartInfo = startInfo;
                 process.Start();
 
-                using ServiceController ctlList = new ServiceController(ServiceName);
-                ctlList.Stop();
+                using ServiceController serviceController = new ServiceController(ServiceName);
+                serviceController.Stop();
             }
             catch(Exception ex)
             {
@@ -211,8 +211,7 @@ namespace WSIG
 
                     // if existing configuration file has wrong content - delete it - default config will be loaded in second run
                     if(File.Exists(_configFileName)) {
-                        String filenameWrongConfig = String.Empty;
-                        filenameWrongConfig = _configFileName + "." + DateTime.Now.ToString("yyyyMdd_HHmmss");
+                        String filenameWrongConfig = _configFileName + "." + DateTime.Now.ToString("yyyyMdd_HHmmss");
                         Log.Logger.Error("Rename wrong configuration file " + _configFileName + " to " + filenameWrongConfig );
                         File.Move(_configFileName, filenameWrongConfig);
                         if(File.Exists(_configFileName)) {

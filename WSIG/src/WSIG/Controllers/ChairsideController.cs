@@ -139,8 +139,8 @@ namespace WSIG.Controllers
     /// <param name="sPartnerId">authorization - sent in form post</param>
     /// <returns>Submit Result</returns>
     [HttpPost("submit")]
-    [RequestFormLimits(MultipartBodyLengthLimit = 2147483647)]
-    [RequestSizeLimit(2147483647)]
+    [RequestFormLimits(MultipartBodyLengthLimit = int.MaxValue)]
+    [RequestSizeLimit(int.MaxValue)]
     public async Task<ActionResult<SubmitResult>> Submit([FromForm(Name = "x-token")]string sXtoken, [FromForm(Name = "partner-id")]string sPartnerId)
     {
       SubmitResult Result = null;

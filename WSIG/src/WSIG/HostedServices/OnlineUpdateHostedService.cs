@@ -145,7 +145,7 @@ namespace WSIG.HostedServices
             string currentPath = string.Empty;
             string destPath = string.Empty;
 
-            int LastProgressPercentage = 0;
+            int lastProgressPercentage = 0;
             
             try{
                 filename = Path.GetFileName(new System.Uri(url).LocalPath);
@@ -159,8 +159,8 @@ namespace WSIG.HostedServices
 
                 var client = new WebClient();
                 client.DownloadProgressChanged += ((object sender, DownloadProgressChangedEventArgs e) => {
-                    if(LastProgressPercentage < e.ProgressPercentage) {
-                        LastProgressPercentage = e.ProgressPercentage;
+                    if(lastProgressPercentage < e.ProgressPercentage) {
+                        lastProgressPercentage = e.ProgressPercentage;
                         Log.Logger.Information("downloaded {0} MB of {1} MB. {2} % complete...", 
                             Math.Round(ByteSizeLib.ByteSize.FromBytes(e.BytesReceived).MegaBytes, 2), 
                             Math.Round(ByteSizeLib.ByteSize.FromBytes(e.TotalBytesToReceive).MegaBytes, 2), 

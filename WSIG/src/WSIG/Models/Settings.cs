@@ -54,8 +54,7 @@ namespace WSIG.Models
         }
 
         public string GetDefaultPath() {
-            string pathToDWScanImport = @"c:\ProgramData\privoLio\DWScanImport";
-            return pathToDWScanImport;
+            return @"c:\ProgramData\privoLio\DWScanImport";
         }
     }
 
@@ -113,14 +112,14 @@ namespace WSIG.Models
         #region Methods
         public void Save(string configFileName)
         {
-            Dummy dummyItem = new Dummy() { Settings = this };
+            SettingsRoot settingsRoot = new SettingsRoot() { Settings = this };
             
             string output = String.Empty;
             string input = String.Empty;
             string tempFilePathname = String.Empty;
             try
             {
-                output = JsonConvert.SerializeObject(dummyItem, Newtonsoft.Json.Formatting.Indented);
+                output = JsonConvert.SerializeObject(settingsRoot, Newtonsoft.Json.Formatting.Indented);
                 tempFilePathname = Path.Combine(Directory.GetCurrentDirectory(), configFileName + ".temp");
                 if(File.Exists(tempFilePathname)) {
                     File.Delete(tempFilePathname);
@@ -143,7 +142,7 @@ namespace WSIG.Models
         #endregion
     }
 
-    public class Dummy {
+    public class SettingsRoot {
       public Settings Settings;
     }
 
